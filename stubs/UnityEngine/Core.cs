@@ -245,10 +245,10 @@ public static class Engine
 
     static void Physics()
     {
-        Live<Rigidbody>().ForEach(body => body.Step(Time.fixedDeltaTime));
-        var bodies = Live<Rigidbody>().Where(r => r.GetComponent<Collider>() != null).ToList();
+        var bodies = Live<Rigidbody>();
+        bodies.ForEach(body => body.Step(Time.fixedDeltaTime));
         foreach (var box in Live<BoxCollider>().Where(b => b.isTrigger))
-            foreach (var body in bodies)
+            foreach (var body in bodies.Where(r => r.GetComponent<Collider>() != null))
             {
                 var inside = box.Contains(body.transform.position);
                 if (inside ? !_inside.Add((box, body)) : !_inside.Remove((box, body))) continue;
