@@ -101,8 +101,8 @@ public class PlayerController : MonoBehaviour
         if (Mathf.Abs(angle) > 0.1f)
         {
 	        // Torque is proportional to the remaining angle, e.g. 45 degrees with speed 1 gives
-	        // about 0.785 rad/s of velocity change, scaled down by _airControl above water.
-	        var velocity = axis.normalized * angle * _playerRotationSpeed * Mathf.Deg2Rad * airControlMul;
+	        // about 0.785 rad/s of velocity change per second, scaled down by _airControl above water.
+	        var velocity = axis.normalized * angle * _playerRotationSpeed * Mathf.Deg2Rad * airControlMul * Time.deltaTime;
 			player.AddTorque(velocity, ForceMode.VelocityChange);
         }
 

@@ -62,7 +62,7 @@ public class DiveScene
         engine = sub.AddComponent<AudioSource>();
         var submarineAudio = sub.AddComponent<SubmarineAudio>();
         controller = Set(sub.AddComponent<PlayerController>(), ("_forward", Key("w")), ("_left", Key("a")), ("_back", Key("s")), ("_right", Key("d")),
-            ("_strength", 20f), ("_camera", camera), ("player", submarine), ("_playerAnimationHandler", animationHandler), ("_submarineAudio", submarineAudio));
+            ("_strength", 20f), ("_playerRotationSpeed", 60f), ("_camera", camera), ("player", submarine), ("_playerAnimationHandler", animationHandler), ("_submarineAudio", submarineAudio));
         Set(submarineAudio, ("_audioSource", engine), ("_playerController", controller), ("_startAudio", Clip("EngineStart", 1)),
             ("_continualAudio", Clip("EngineRun", 2)), ("_stopAudio", Clip("EngineStop", 1.5f)), ("_speedToPitch", speedToPitch));
 

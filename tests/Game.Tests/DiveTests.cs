@@ -31,6 +31,17 @@ public class DiveTests
         Assert.Equal(0, scene.submarine.transform.position.z, 3);
         Assert.InRange(Quaternion.Angle(scene.submarine.transform.rotation, scene.camera.transform.rotation), 0, 5);
         Assert.True(scene.controller.speed > 0 && scene.engine.isPlaying);
+
+        // The hull's turn, overshoot included, is the same at any frame rate.
+        static float MostYaw(int fps)
+        {
+            var turn = new DiveScene();
+            turn.Run("look 0 90");
+            var most = 0f;
+            for (var i = 0; i < fps; i++, most = Math.Max(most, turn.submarine.transform.rotation.eulerAngles.y)) Engine.Frame(1f / fps);
+            return most;
+        }
+        Assert.InRange(MostYaw(30) - MostYaw(120), -1, 1);
     }
 
     [Fact]
