@@ -43,8 +43,8 @@ public class TooltipHandler : MonoBehaviour
         yield return new WaitForSeconds(_tipDuration);
         yield return StartCoroutine(FadeCanvasGroup(_toolTips[current], 0.0f, 0.4f));
         yield return new WaitForSeconds(_delayBetween);
-        // Each cycle nests a new coroutine inside the previous one rather than looping.
-        yield return StartCoroutine(ShowTooltip(current + 1));
+        // Each cycle starts the next one and ends, so coroutines don't pile up.
+        StartCoroutine(ShowTooltip(current + 1));
     }
 
     IEnumerator FadeCanvasGroup(CanvasGroup group, float targetAlpha, float duration)
