@@ -80,12 +80,8 @@ public class PlayerController : MonoBehaviour
             return;
 		}
 
-        var startRot = player.transform.rotation;
-        var camForward = _camera.transform.forward;
-
         float airControlMul = underwater ? 1.0f : _airControl;
 
-        var diff = Quaternion.Angle(player.transform.rotation, _camera.transform.rotation);
         // Rotation still needed to go from the hull's orientation to the camera's; ToAngleAxis
         // returns 0..360, so values over 180 are turned negative to take the shorter way round,
         // e.g. 270 becomes -90.
